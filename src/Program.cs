@@ -8,7 +8,7 @@ namespace TestClient
 {
     internal class Program
     {
-        private const string ip = "192.168.43.87";
+        private static readonly string ip = Environment.GetEnvironmentVariable("SERVER_IP") ?? "192.168.43.87";
         private const int port = 8080;
         enum Command
         {
