@@ -76,7 +76,7 @@ namespace TestClient
 
                 switch ((Command)int.Parse(Console.ReadLine()))
                 {
-                    case Command.DeleteAccount: isAuthentication = false; Console.WriteLine("Account Delete"); break;
+                    case Command.DeleteAccount: isAuthentication = !Delete(); Console.WriteLine($"Account Delete {!isAuthentication}"); break;
                     case Command.UpDataNews: Console.WriteLine(UpDataNews()); break;
                     case Command.CreatedNews: Console.WriteLine(CreatedNews()); break;
                     case Command.AccountAccess: Console.WriteLine(AccountAccess()); break;

@@ -90,6 +90,13 @@ namespace TestClient.Tests
         }
 
         [Fact]
+        public void DeletedAccountFreesItsLogin()
+        {
+            Assert.Contains("Account Delete True", Run("1 ann pw Ann Lee 3"));
+            Assert.Contains("Register true", Run("1 ann pw Ann Lee 3"));
+        }
+
+        [Fact]
         public void CreatedNewsAreListedInOrder()
         {
             string output = Run("1 ann pw Ann Lee 5 5 4 3");
