@@ -51,11 +51,17 @@ namespace TestClient
                 Console.WriteLine("Sing in: 2");
                 Console.WriteLine();
                 Console.Write("[None name]>");
-                int command = int.Parse(Console.ReadLine());
+                string line = Console.ReadLine();
+                if (line == null)
+                {
+                    return;
+                }
+                int.TryParse(line, out int command);
                 switch (command)
                 {
                     case 1: isAuthentication = SingUp(); break;
                     case 2: isAuthentication = SingIn(); break;
+                    default: isAuthentication = false; break;
                 }
                 Console.WriteLine($"Login {isAuthentication}");
                 Console.WriteLine();
@@ -74,7 +80,13 @@ namespace TestClient
                 Console.Write($"[{account.Name}]>");
 
 
-                switch ((Command)int.Parse(Console.ReadLine()))
+                string line = Console.ReadLine();
+                if (line == null)
+                {
+                    return;
+                }
+                int.TryParse(line, out int command);
+                switch ((Command)command)
                 {
                     case Command.DeleteAccount: isAuthentication = !Delete(); Console.WriteLine($"Account Delete {!isAuthentication}"); break;
                     case Command.UpDataNews: Console.WriteLine(UpDataNews()); break;
@@ -211,7 +223,15 @@ namespace TestClient
             Socket socket = new(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             byte[] buffer = Encoding.UTF8.GetBytes($"{Command.ConnectServer:d}");
-            socket.Connect(new IPEndPoint(IPAddress.Parse(ip), port));
+            try
+            {
+                socket.Connect(new IPEndPoint(IPAddress.Parse(ip), port));
+            }
+            catch (SocketException)
+            {
+                socket.Close();
+                return false;
+            }
             socket.Send(buffer);
 
             byte[] result = new byte[256];

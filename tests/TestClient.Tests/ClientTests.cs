@@ -7,7 +7,7 @@ namespace TestClient.Tests
 {
     public class ClientTests : IDisposable
     {
-        private readonly Process server;
+        private Process server;
 
         public ClientTests()
         {
@@ -67,6 +67,26 @@ namespace TestClient.Tests
             Assert.Contains("Server connect", output);
             Assert.Contains("Register true\nLogin True", output);
             Assert.Contains("[Ann]>", output);
+        }
+
+        [Fact]
+        public void ConnectAsksAgainUntilTheServerAnswers()
+        {
+            Dispose();
+            Process client = Start("TestClient.dll", "");
+            Assert.Equal("Server is not connect", client.StandardOutput.ReadLine());
+            server = Start("Server.dll", "");
+            Assert.Contains("Server connect", Finish(client, "1 ann pw Ann Lee 3"));
+        }
+
+        [Fact]
+        public void MenusAskAgainOnOtherInputAndEndWithIt()
+        {
+            Process client = Start("TestClient.dll", "");
+            string output = Finish(client, "7 x 1 ann pw Ann Lee y");
+            Assert.Equal(0, client.ExitCode);
+            Assert.Contains("[None name]>Login False\n\nCommand:\nSing up: 1\nSing in: 2\n\n[None name]>Login False", output);
+            Assert.Contains("Register true\nLogin True", output);
         }
 
         [Fact]
