@@ -118,7 +118,7 @@ namespace TestClient
 
             Socket socket = new(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
-            byte[] buffer = Encoding.UTF8.GetBytes($"{((int)Command.SingUp)} {login} {password} {name} {surname}");
+            byte[] buffer = Encoding.UTF8.GetBytes($"{Command.SingUp:d} {login} {password} {name} {surname}");
 
             socket.Connect(new IPEndPoint(IPAddress.Parse(ip), port));
             socket.Send(buffer);
